@@ -1,0 +1,9 @@
+namespace FMRadio.Core
+{
+    internal enum SequenceStatus
+    {
+        Deleted = 0,
+        Inserted = 1,
+        NoChange = 2,
+    }
+}
