@@ -1,6 +1,7 @@
 namespace SkyDriveSyncUtil
 {
     using Engkoo.Ehc.Core;
+    using FMRadio.Core;
     using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
@@ -67,12 +68,12 @@ namespace SkyDriveSyncUtil
         {
             // The notebook window is located by its Chinese title, so this must match that
             // window's title exactly; if it isn't open, nothing is sent.
-            IntPtr hWnd = Win32.FindWindowByCNTitle(null, "必应生词本");
+            IntPtr hWnd = Win32Helper.FindWindow(null, "必应生词本");
             if (hWnd != IntPtr.Zero)
             {
                 // Posted rather than sent, so sync does not wait for the window to handle the
                 // refresh message.
-                Win32.PostMessage(hWnd, 0x62b, IntPtr.Zero, IntPtr.Zero);
+                Win32Helper.PostMessage(hWnd, Win32Helper.WM_USER_UPDATE_WORDLIST, 0, 0);
             }
         }
 
@@ -129,7 +130,7 @@ namespace SkyDriveSyncUtil
                 if (result)
                 {
                     this._syncState = NWLSyncState.SignedinSuccessful;
-                    DateTime expirtime = this._skyDrive.ExpireTime;
+                    string expirtime = this._skyDrive.ExpireTime;
                     SkyDriveWrapper.ResultSet rs = this._skyDrive.GetUserInfo();
                     if (rs != null)
                     {
@@ -340,7 +341,7 @@ namespace SkyDriveSyncUtil
                 foreach (string path in deletefileList)
                 {
                     // These entries are full local paths, while the ones added below are bare file
-                    // names; both go to DeleteFile unchanged.
+                    // names; DeleteExpiredFiles resolves both by file name.
                     this._expiredFiles.Add(path);
                 }
                 foreach (string path in cloudfiles)
@@ -572,9 +573,9 @@ namespace SkyDriveSyncUtil
             this._syncState = NWLSyncState.CleanStarted;
             foreach (string path in this._expiredFiles)
             {
-                // Deletes from the user's FolderId, not from the dictionary folder used for
-                // downloads and uploads.
-                this._skyDrive.DeleteFile(this._userInfo.FolderId, path);
+                // The stage holds local paths and file names; each is resolved to its item id in
+                // the dictionary folder, which DeleteFile deletes.
+                this._skyDrive.DeleteFile(this._skyDrive.GetIdFromParent(this._skyDriveDictFolderId, System.IO.Path.GetFileName(path)), path);
             }
             this._syncState = NWLSyncState.CleanSuccussful;
         }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
+using FMRadio.Core;
 
 namespace SkyDriveSyncUtil
 {
@@ -57,6 +58,12 @@ namespace SkyDriveSyncUtil
                 }
             }
         }
+
+        /// <summary>
+        /// Root of the storage REST calls and the token endpoint, read once from appSettings.
+        /// </summary>
+        private static readonly string LiveApiUrl = System.Configuration.ConfigurationManager.AppSettings["LiveApiUrl"] ?? "https://apis.live.net/v5.0/";
+        private static readonly string LiveTokenUrl = System.Configuration.ConfigurationManager.AppSettings["LiveTokenUrl"] ?? "https://login.live.com/oauth20_token.srf";
 
         public delegate void SigninCompleteDelegate(bool result);
         public event SigninCompleteDelegate SigninComplete;
@@ -206,7 +213,7 @@ namespace SkyDriveSyncUtil
         public string GetTopFolderId()
         {
             string folderId = string.Empty;
-            string url = string.Format("https://apis.live.net/v5.0/me/skydrive?access_token={0}", _accessToken);
+            string url = string.Format(LiveApiUrl + "me/skydrive?access_token={0}", _accessToken);
             HttpWebResponse response = null;
 
             try
@@ -254,7 +261,7 @@ namespace SkyDriveSyncUtil
 
             try
             {
-                response = HttpUtil.CreatePostHttpResponseForToken("https://login.live.com/oauth20_token.srf", postData);
+                response = HttpUtil.CreatePostHttpResponseForToken(LiveTokenUrl, postData);
             }
             catch (Exception e)
             {
@@ -297,7 +304,7 @@ namespace SkyDriveSyncUtil
                 return null;
             }
 
-            string url = string.Format("https://apis.live.net/v5.0/{1}/files?access_token={0}", _accessToken, folderId);
+            string url = string.Format(LiveApiUrl + "{1}/files?access_token={0}", _accessToken, folderId);
             HttpWebResponse response = null;
 
             try
@@ -359,7 +366,7 @@ namespace SkyDriveSyncUtil
 
         public ResultSet GetUserInfo()
         {
-            string url = string.Format("https://apis.live.net/v5.0/me/?access_token={0}", _accessToken);
+            string url = string.Format(LiveApiUrl + "me/?access_token={0}", _accessToken);
             HttpWebResponse response = null;
 
             try
@@ -400,7 +407,7 @@ namespace SkyDriveSyncUtil
 
             // Unlike the other calls, the token is not put in the URL. It is handed to the POST
             // helper instead.
-            string url = string.Format("https://apis.live.net/v5.0/{0}", parentId);
+            string url = string.Format(LiveApiUrl + "{0}", parentId);
             HttpWebResponse response = null;
             try
             {
@@ -448,7 +455,7 @@ namespace SkyDriveSyncUtil
             HttpWebResponse response = null;
             try
             {
-                string url = string.Format("https://apis.live.net/v5.0/{1}?access_token={0}", _accessToken, parentId);
+                string url = string.Format(LiveApiUrl + "{1}?access_token={0}", _accessToken, parentId);
                 response = HttpUtil.CreateDeleteHttpResponse(url);
             }
             catch (Exception e)
@@ -481,7 +488,7 @@ namespace SkyDriveSyncUtil
             // The local file is removed before any request is made, so a failed or non-OK download
             // leaves no file at localPath. File.Delete does nothing if the file is absent.
             File.Delete(localPath);
-            string url = string.Format("https://apis.live.net/v5.0/{1}/content?access_token={0}", _accessToken, fileId);
+            string url = string.Format(LiveApiUrl + "{1}/content?access_token={0}", _accessToken, fileId);
             HttpWebResponse response = null;
             try
             {
@@ -536,7 +543,7 @@ namespace SkyDriveSyncUtil
         /// </summary>
         public string GetIdFromFriendlyName(string friendlyName)
         {
-            string url = string.Format("https://apis.live.net/v5.0/me/skydrive/{1}?access_token={0}", _accessToken, friendlyName);
+            string url = string.Format(LiveApiUrl + "me/skydrive/{1}?access_token={0}", _accessToken, friendlyName);
             HttpWebResponse response = null;
             try
             {
@@ -568,7 +575,7 @@ namespace SkyDriveSyncUtil
 
         public ResultSet GetContentsFromFriendlyName(string friendlyName)
         {
-            string url = string.Format("https://apis.live.net/v5.0/me/skydrive/{1}/files?access_token={0}", _accessToken, friendlyName);
+            string url = string.Format(LiveApiUrl + "me/skydrive/{1}/files?access_token={0}", _accessToken, friendlyName);
             HttpWebResponse response = null;
             try
             {
@@ -608,7 +615,7 @@ namespace SkyDriveSyncUtil
 
             // Only the file name part of filePath goes into the URL. For example,
             // C:\data\words.xml is sent to {parentId}/files/words.xml.
-            string url = string.Format("https://apis.live.net/v5.0/{1}/files/{2}?access_token={0}", _accessToken, parentId, Path.GetFileName(filePath));
+            string url = string.Format(LiveApiUrl + "{1}/files/{2}?access_token={0}", _accessToken, parentId, Path.GetFileName(filePath));
             HttpWebResponse response = null;
 
             try
@@ -743,7 +750,7 @@ namespace SkyDriveSyncUtil
 
             try
             {
-                response = HttpUtil.CreatePostHttpResponseForToken("https://login.live.com/oauth20_token.srf", postData);
+                response = HttpUtil.CreatePostHttpResponseForToken(LiveTokenUrl, postData);
             }
             catch (Exception e)
             {

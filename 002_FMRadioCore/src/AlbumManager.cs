@@ -70,7 +70,7 @@ namespace FMRadio.Core
         /// {0} takes a path relative to the FMRadio folder, with forward slashes, such as
         /// Albums/Albums.xml.
         /// </summary>
-        private static readonly string SkydriveUrl = @"https://storage.example/items/FenmeBex/FMRadio/{0}?download";
+        private static readonly string SkydriveUrl = System.Configuration.ConfigurationManager.AppSettings["AlbumStorageUrl"] ?? @"https://storage.example/items/FenmeBex/FMRadio/{0}?download";
 
         // 栏目缓存
         private static Dictionary<string, Album> _albums = new Dictionary<string, Album>();

@@ -245,5 +245,107 @@ namespace FMRadio.Core
                 return "";
             }
         }
+
+        /// <summary>
+        /// GET request. The response comes back for an error status too, so the caller reads
+        /// StatusCode; only a failure with no response throws.
+        /// </summary>
+        /// <param name="url">request address</param>
+        /// <returns></returns>
+        public static HttpWebResponse CreateGetHttpResponse(string url)
+        {
+            HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
+            request.Method = "GET";
+            return GetHttpResponse(request);
+        }
+
+        /// <summary>
+        /// DELETE request, answered as CreateGetHttpResponse is.
+        /// </summary>
+        /// <param name="url">request address</param>
+        /// <returns></returns>
+        public static HttpWebResponse CreateDeleteHttpResponse(string url)
+        {
+            HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
+            request.Method = "DELETE";
+            return GetHttpResponse(request);
+        }
+
+        /// <summary>
+        /// POST to a token endpoint, with the parameters as a form-urlencoded body.
+        /// </summary>
+        /// <param name="url">request address</param>
+        /// <param name="parameters">form fields</param>
+        /// <returns></returns>
+        public static HttpWebResponse CreatePostHttpResponseForToken(string url, IDictionary<string, string> parameters)
+        {
+            List<string> fields = new List<string>();
+            foreach (KeyValuePair<string, string> p in parameters)
+            {
+                fields.Add(Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? ""));
+            }
+            return SendHttpRequest(url, "POST", "application/x-www-form-urlencoded", Encoding.ASCII.GetBytes(string.Join("&", fields)), null);
+        }
+
+        /// <summary>
+        /// POST that creates an item: the parameters go as a JSON object, the token as a Bearer
+        /// authorization.
+        /// </summary>
+        /// <param name="url">request address</param>
+        /// <param name="parameters">JSON members</param>
+        /// <param name="accessToken">access token</param>
+        /// <param name="encoding">body encoding</param>
+        /// <returns></returns>
+        public static HttpWebResponse CreatePostHttpResponseForCreate(string url, IDictionary<string, string> parameters, string accessToken, Encoding encoding)
+        {
+            string json = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(parameters);
+            return SendHttpRequest(url, "POST", "application/json", encoding.GetBytes(json), accessToken);
+        }
+
+        /// <summary>
+        /// PUT that uploads a file: its text, in the given encoding, is the body.
+        /// </summary>
+        /// <param name="url">request address</param>
+        /// <param name="filePath">file to upload</param>
+        /// <param name="encoding">body encoding</param>
+        /// <returns></returns>
+        public static HttpWebResponse CreatePutHttpResponseForUpload(string url, string filePath, Encoding encoding)
+        {
+            return SendHttpRequest(url, "PUT", null, encoding.GetBytes(File.ReadAllText(filePath)), null);
+        }
+
+        private static HttpWebResponse SendHttpRequest(string url, string method, string contentType, byte[] body, string accessToken)
+        {
+            HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
+            request.Method = method;
+            request.ContentType = contentType;
+            if (accessToken != null)
+            {
+                request.Headers[HttpRequestHeader.Authorization] = "Bearer " + accessToken;
+            }
+            request.ContentLength = body.Length;
+            using (Stream reqStream = request.GetRequestStream())
+            {
+                reqStream.Write(body, 0, body.Length);
+            }
+            return GetHttpResponse(request);
+        }
+
+        private static HttpWebResponse GetHttpResponse(HttpWebRequest request)
+        {
+            try
+            {
+                return request.GetResponse() as HttpWebResponse;
+            }
+            catch (WebException e)
+            {
+                // An error status still carries a response, which the caller reads.
+                if (e.Response == null)
+                {
+                    throw;
+                }
+                return e.Response as HttpWebResponse;
+            }
+        }
     }
 }

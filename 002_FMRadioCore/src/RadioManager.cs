@@ -175,9 +175,12 @@ namespace FMRadio.Core
             }
         }
 
-        private static readonly string RADIO_SOURCE_URL = "http://info.dict.bing.com.cn/appinterface/BingRadio.svc/getsource";
-        private static readonly string RADIO_ARTICLE_URL = "http://info.dict.bing.com.cn/appinterface/BingRadio.svc/getarticle?sourceid={0}";
-        private static readonly string RADIO_HOTARTICLE_URL = "http://info.dict.bing.com.cn/appinterface/BingRadio.svc/gethotarticle";
+        // The radio service's root, read once from appSettings; it must stay above the three URLs
+        // that are built from it.
+        private static readonly string RADIO_SERVICE_URL = System.Configuration.ConfigurationManager.AppSettings["RadioServiceUrl"] ?? "http://info.dict.bing.com.cn/appinterface/BingRadio.svc/";
+        private static readonly string RADIO_SOURCE_URL = RADIO_SERVICE_URL + "getsource";
+        private static readonly string RADIO_ARTICLE_URL = RADIO_SERVICE_URL + "getarticle?sourceid={0}";
+        private static readonly string RADIO_HOTARTICLE_URL = RADIO_SERVICE_URL + "gethotarticle";
 
         private static Dictionary<string, Radio> _radios = new Dictionary<string, Radio>();
     }
