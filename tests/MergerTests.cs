@@ -39,6 +39,7 @@ namespace Tests
         {
             Assert.Equal(Deleted("x") + Inserted("a") + " " + Inserted("b") + " " + Inserted("c"), new Merger("x", "a b c").merge());
             Assert.Equal(Deleted("a") + " " + Inserted("x") + " b " + Deleted("c") + Inserted("y"), new Merger("a b c", "x b y").merge());
+            Assert.Equal(Deleted("a") + " " + Deleted("b") + Inserted("c"), new Merger("a b", "c").merge());
         }
     }
 }

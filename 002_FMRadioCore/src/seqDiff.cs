@@ -51,11 +51,11 @@ namespace FMRadio.Core
         Int32[] data;
         Int32 N;
         /// <summary>
-        /// Index k maps to data[N + k], so valid keys run from -N to N - 1.
+        /// Index k maps to data[N + k], so valid keys run from -N to N.
         /// </summary>
         public IntVector(Int32 N)
         {
-            this.data = new Int32[2 * N];
+            this.data = new Int32[2 * N + 1];
             this.N = N;
         }
 
