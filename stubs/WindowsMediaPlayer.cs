@@ -36,7 +36,13 @@ namespace WMPLib
 
     public class WMPMedia
     {
-        public double duration { get; internal set; }
+        /// <summary>
+        /// No media is decoded, so no length is known.
+        /// </summary>
+        public double duration
+        {
+            get { return 0; }
+        }
     }
 
     public class WMPSettings
