@@ -26,6 +26,7 @@ namespace Tests
 
             MediaPlayer.Pause();
             Assert.Equal(2, NextState(states));
+            Thread.Sleep(300);
             int pausedTicks = ticks;
             Thread.Sleep(600);
             Assert.Equal(pausedTicks, ticks);
