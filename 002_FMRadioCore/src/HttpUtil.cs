@@ -254,9 +254,7 @@ namespace FMRadio.Core
         /// <returns></returns>
         public static HttpWebResponse CreateGetHttpResponse(string url)
         {
-            HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
-            request.Method = "GET";
-            return GetHttpResponse(request);
+            return SendHttpRequest(url, "GET", null, null, null);
         }
 
         /// <summary>
@@ -266,9 +264,7 @@ namespace FMRadio.Core
         /// <returns></returns>
         public static HttpWebResponse CreateDeleteHttpResponse(string url)
         {
-            HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
-            request.Method = "DELETE";
-            return GetHttpResponse(request);
+            return SendHttpRequest(url, "DELETE", null, null, null);
         }
 
         /// <summary>
@@ -323,16 +319,15 @@ namespace FMRadio.Core
             {
                 request.Headers[HttpRequestHeader.Authorization] = "Bearer " + accessToken;
             }
-            request.ContentLength = body.Length;
-            using (Stream reqStream = request.GetRequestStream())
+            // Without a body the request stream is never opened.
+            if (body != null)
             {
-                reqStream.Write(body, 0, body.Length);
+                request.ContentLength = body.Length;
+                using (Stream reqStream = request.GetRequestStream())
+                {
+                    reqStream.Write(body, 0, body.Length);
+                }
             }
-            return GetHttpResponse(request);
-        }
-
-        private static HttpWebResponse GetHttpResponse(HttpWebRequest request)
-        {
             try
             {
                 return request.GetResponse() as HttpWebResponse;
