@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -69,6 +72,41 @@ namespace Tests
             File.WriteAllText(async, "kept");
             Assert.False(Download(Missing, async));
             Assert.Equal("kept", File.ReadAllText(async));
+
+            // The target cannot be replaced: the callback hears of it, and the process goes on.
+            string taken = Path.Combine(_dir, "taken.png");
+            Directory.CreateDirectory(taken);
+            Assert.False(Download(Image, taken));
+        }
+
+        [Fact]
+        public void ClosesTheFileWhenTheDownloadBreaksOff()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (Socket client = listener.AcceptSocket())
+                {
+                    new NetworkStream(client).ReadByte();
+                    client.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\n" + new string('x', 5000)));
+                }
+            });
+            string file = Path.Combine(_dir, "broken.png");
+
+            Assert.False(HttpUtil.HttpDownload("http://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/broken", file));
+
+            listener.Stop();
+            Assert.DoesNotContain(file, Directory.GetFiles("/proc/self/fd").Select(LinkTarget));
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        private static string LinkTarget(string link)
+        {
+            byte[] buffer = new byte[4096];
+            return Encoding.UTF8.GetString(buffer, 0, System.Math.Max(0, readlink(link, buffer, buffer.Length)));
         }
 
         private static bool Download(string url, string file)

@@ -51,28 +51,31 @@ namespace FMRadio.Core
                     throw new ArgumentNullException("url can not be null");
                 }
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-
-                Stream stream = response.GetResponseStream();
-                // Creates missing parent folders, so the first download into a new album folder
-                // succeeds.
-                if (!Directory.Exists(Path.GetDirectoryName(filePath)))
+                using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+                using (Stream stream = response.GetResponseStream())
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                    // Creates missing parent folders, so the first download into a new album folder
+                    // succeeds; a bare file name has no folder to create.
+                    if (Path.GetDirectoryName(filePath) != "" && !Directory.Exists(Path.GetDirectoryName(filePath)))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                    }
+                    //fs为获得的文件的数据流
+                    using (Stream fs = File.Create(filePath))
+                    {
+                        //buffer为读出来的数据
+                        byte[] buffer = new byte[1024];
+                        int i;
+                        //把buffer写入文件数据流
+                        while ((i = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            fs.Write(buffer, 0, i);
+                        }
+                        //关闭输入输出
+                        fs.Close();
+                        stream.Close();
+                    }
                 }
-                //fs为获得的文件的数据流
-                Stream fs = File.Create(filePath);
-                //buffer为读出来的数据
-                byte[] buffer = new byte[1024];
-                int i;
-                //把buffer写入文件数据流
-                while ((i = stream.Read(buffer, 0, buffer.Length)) > 0)
-                {
-                    fs.Write(buffer, 0, i);
-                }
-                //关闭输入输出
-                fs.Close();
-                stream.Close();
                 return true;
             }
             catch (Exception)
@@ -111,9 +114,16 @@ namespace FMRadio.Core
             if (bSuccess)
             {
                 // File.Delete does nothing when the file is absent, and File.Move would throw if
-                // the target still existed.
-                File.Delete(filePath);
-                File.Move(filePath + ".tmp", filePath);
+                // the target still existed. A target that can't be replaced fails the download.
+                try
+                {
+                    File.Delete(filePath);
+                    File.Move(filePath + ".tmp", filePath);
+                }
+                catch (Exception)
+                {
+                    bSuccess = false;
+                }
             }
 
             if (callback != null)
@@ -130,7 +140,7 @@ namespace FMRadio.Core
         {
             AsyncHttpDownloadDelegate dlg = ar.AsyncState as AsyncHttpDownloadDelegate;
             // EndInvoke completes the BeginInvoke call and rethrows here any exception from
-            // AsyncHttpDownloadDo, such as one from File.Move.
+            // AsyncHttpDownloadDo, such as one from the callback.
             dlg.EndInvoke(ar);
         }
 
