@@ -92,6 +92,27 @@ namespace Tests
             Assert.Equal("local note", words["alpha"].Note);
             Assert.Equal("mine", words["beta"].Note);
             Assert.Equal(new[] { "both", "both.xml", "cloud-only", "local-only" }, CloudNames(folder).OrderBy(n => n, StringComparer.Ordinal));
+
+            // The folder goes from the cloud between download and upload, so the uploads fail.
+            Assert.True(_drive.DeleteFile(folder, "FenmeBexionary"));
+            proxy.MergeLocalCloudFile();
+            Assert.Equal((int)NWLSyncResult.Failed, proxy.GetSyncResult());
+            Assert.Equal(NWLSyncState.UploadFailed, proxy.GetSyncStatus());
+
+            // A run stopped by a refused refresh token shows no earlier success.
+            proxy.StartSync(SqlCeHelper.GetUserInfo_Cid("sync-user"));
+            Assert.Equal((int)NWLSyncResult.Successful, proxy.GetSyncResult());
+            UserInfo refused = new UserInfo { CID = "refused-after-success", RefreshToken = "" };
+            SqlCeHelper.InsertUserInfo_Item(refused);
+            proxy.StartSync(refused);
+            Assert.Equal((int)NWLSyncResult.Failed, proxy.GetSyncResult());
+
+            // A cloud file that is no notebook fails the merge.
+            File.WriteAllText(Path.Combine(_dir, "broken"), "not a notebook");
+            Assert.True(_drive.UploadFile(_drive.GetIdFromParent(documents, "FenmeBexionary"), Path.Combine(_dir, "broken")).Success);
+            proxy.StartSync(SqlCeHelper.GetUserInfo_Cid("sync-user"));
+            Assert.Equal(NWLSyncState.MergeFailed, proxy.GetSyncStatus());
+            Assert.Equal((int)NWLSyncResult.Failed, proxy.GetSyncResult());
         }
 
         [Fact]

@@ -82,13 +82,15 @@ namespace SkyDriveSyncUtil
             try
             {
                 string str = string.Format("https://login.live.com/oauth20_logout.srf?client_id={0}&redirect_uri={1}", CLIENTID, REDIRECTURI);
-                WebBrowser wb = new WebBrowser();
-                wb.Navigate(str);
-                // Pumps messages until the logout page finishes loading; WebBrowser only advances
-                // its state while the message loop runs, so this must run on a UI thread.
-                while (wb.ReadyState != WebBrowserReadyState.Complete)
+                using (WebBrowser wb = new WebBrowser())
                 {
-                    System.Windows.Forms.Application.DoEvents();
+                    wb.Navigate(str);
+                    // Pumps messages until the logout page finishes loading; WebBrowser only advances
+                    // its state while the message loop runs, so this must run on a UI thread.
+                    while (wb.ReadyState != WebBrowserReadyState.Complete)
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                    }
                 }
                 // Tokens are cleared only after the logout page has loaded; any exception skips
                 // this and leaves the state unchanged.
@@ -106,6 +108,7 @@ namespace SkyDriveSyncUtil
             try
             {
                 this._syncState = NWLSyncState.NotSignedin;
+                this._bContinueSync = true;
                 // Drops paths queued by an earlier run so they are not uploaded again under this
                 // sign-in.
                 this._uploadingFiles.Clear();
@@ -117,8 +120,7 @@ namespace SkyDriveSyncUtil
             }
             catch (Exception)
             {
-                // A failed sign-in start disables merge and upload for the rest of this instance's
-                // life, since nothing sets this flag back to true.
+                // A failed sign-in start disables merge and upload until the next sign-in.
                 this._bContinueSync = false;
             }
         }
@@ -135,7 +137,7 @@ namespace SkyDriveSyncUtil
                     if (rs != null)
                     {
                         // "id" is read without a null check, unlike the name fields, so a missing
-                        // id throws and is swallowed by the catch below.
+                        // id throws, and the catch below reports the sign-in as failed.
                         this._userInfo.CID = rs.Data["id"].ToString();
                         this._userInfo.FirstName = (rs.Data["first_name"] == null) ? string.Empty : rs.Data["first_name"].ToString();
                         this._userInfo.LastName = (rs.Data["last_name"] == null) ? string.Empty : rs.Data["last_name"].ToString();
@@ -162,6 +164,7 @@ namespace SkyDriveSyncUtil
             }
             catch (Exception)
             {
+                this._syncState = NWLSyncState.SignedinFailed;
             }
         }
 
@@ -169,6 +172,9 @@ namespace SkyDriveSyncUtil
         {
             try
             {
+                // Each run starts as Failed, as the first one does; only a finished upload reports
+                // Successful.
+                this._syncResult = NWLSyncResult.Failed;
                 this._skyDrive.UID = userInfo.CID;
                 this._skyDrive.AccessToken = userInfo.AccessToken;
                 this._skyDrive.RefreshTokenString = userInfo.RefreshToken;
@@ -233,7 +239,7 @@ namespace SkyDriveSyncUtil
                     // Kept for UploadToCloud, which uploads into this folder.
                     this._skyDriveDictFolderId = fenmebexFolderId;
                     Dictionary<string, object> fileinfo = this._skyDrive.GetContentInfoFromParent(this._skyDriveDictFolderId);
-                    if ((fileinfo != null) || (fileinfo.Count >= 0))
+                    if ((fileinfo != null) && (fileinfo.Count >= 0))
                     {
                         ICollection<object> data = fileinfo["data"] as ICollection<object>;
                         System.IO.DirectoryInfo dir = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + DOWNLOAD_FOLDER_NAME);
@@ -295,7 +301,7 @@ namespace SkyDriveSyncUtil
                 this._expiredFiles.Clear();
                 this._cloudNotebooks = new Dictionary<string, NotebookData.NotebookUnit>();
                 // Expects DownloadFromCloud to have filled this folder; a file that fails to parse
-                // ends the whole merge through the catch.
+                // ends the whole merge through the catch, which reports MergeFailed.
                 string[] cloudfiles = System.IO.Directory.GetFiles(System.IO.Path.Combine(System.IO.Path.GetTempPath(), DOWNLOAD_FOLDER_NAME));
                 Dictionary<string, List<string>> mergedic = new Dictionary<string, List<string>>();
                 Dictionary<string, DateTime> fileToTimeDic = new Dictionary<string, DateTime>();
@@ -317,9 +323,8 @@ namespace SkyDriveSyncUtil
                 {
                     if (item.Value.Count > 1)
                     {
-                        // Floor of 1 January 2012 (0x7dc); a copy whose time is at or before this
-                        // is never chosen as newest.
-                        DateTime maxIndex = new DateTime(0x7dc, 1, 1);
+                        // Starts below every time, so the newest copy is kept however old it is.
+                        DateTime maxIndex = DateTime.MinValue;
                         foreach (string path in item.Value)
                         {
                             if (fileToTimeDic[path] > maxIndex)
@@ -376,6 +381,8 @@ namespace SkyDriveSyncUtil
             }
             catch (Exception)
             {
+                this._syncState = NWLSyncState.MergeFailed;
+                this._syncResult = NWLSyncResult.Failed;
             }
         }
 
@@ -535,11 +542,12 @@ namespace SkyDriveSyncUtil
             try
             {
                 this._syncState = NWLSyncState.UploadStarted;
+                bool bUploadFailed = false;
                 foreach (string path in this._uploadingFiles)
                 {
                     SkyDriveWrapper.ResultSet rs = this._skyDrive.UploadFile(this._skyDriveDictFolderId, path);
-                    // The state reflects only the last file; any failure also sets the result to
-                    // Failed.
+                    // The state reflects only the last file until the end of the run; any failure
+                    // makes the run's state UploadFailed and its result Failed.
                     if (rs.Success)
                     {
                         this._syncState = NWLSyncState.UploadSuccessful;
@@ -548,6 +556,7 @@ namespace SkyDriveSyncUtil
                     {
                         this._syncState = NWLSyncState.UploadFailed;
                         this._syncResult = NWLSyncResult.Failed;
+                        bUploadFailed = true;
                     }
                 }
                 this._uploadingFiles.Clear();
@@ -556,10 +565,8 @@ namespace SkyDriveSyncUtil
                     this.DeleteExpiredFiles();
                 }
                 NotifyNewWordList();
-                this._syncState = NWLSyncState.UploadSuccessful;
-                // Overwrites any earlier per-file failure, so one run with a failed upload still
-                // reports Successful.
-                this._syncResult = NWLSyncResult.Successful;
+                this._syncState = bUploadFailed ? NWLSyncState.UploadFailed : NWLSyncState.UploadSuccessful;
+                this._syncResult = bUploadFailed ? NWLSyncResult.Failed : NWLSyncResult.Successful;
             }
             catch (Exception)
             {
