@@ -47,10 +47,10 @@ namespace FMRadio.Core
         public const int WM_CLOSE = 0x0010;
 
         /// <summary>
-        /// 0x0400 + 555 = 1579 (0x062B), inside the private range. Sender and receiving window must
+        /// WM_USER + 555 = 1579 (0x062B), inside the private range. Sender and receiving window must
         /// use the same value.
         /// </summary>
-        public const int WM_USER_UPDATE_WORDLIST = 0x0400 + 555;
+        public const int WM_USER_UPDATE_WORDLIST = WM_USER + 555;
 
         //ShowWindow Api定义参数
         /// <summary>
