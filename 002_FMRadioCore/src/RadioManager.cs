@@ -74,13 +74,13 @@ namespace FMRadio.Core
                 // A local channel is always appended after the server's channels. Its id selects
                 // the hot-article URL in GetRadioItems and the hot image in GetRadioImage. A
                 // server channel with the same id would make this Add throw.
-                Radio radio2 = new Radio();
-                radio2.id = "hotarticle";
-                radio2.title = "热门推荐";
-                radio2.imageUrl = "";
-                radio2.imagePath = IOUtility.AppDataDir + "\\FMRadio\\Radios\\Radio_" + radio2.id + "\\RadioImage.png";
-                radio2.radioItems = new Dictionary<string, RadioItem>();
-                _radios.Add(radio2.id, radio2);
+                Radio hotRadio = new Radio();
+                hotRadio.id = "hotarticle";
+                hotRadio.title = "热门推荐";
+                hotRadio.imageUrl = "";
+                hotRadio.imagePath = IOUtility.AppDataDir + "\\FMRadio\\Radios\\Radio_" + hotRadio.id + "\\RadioImage.png";
+                hotRadio.radioItems = new Dictionary<string, RadioItem>();
+                _radios.Add(hotRadio.id, hotRadio);
 
                 radios = _radios;
             }
