@@ -97,13 +97,13 @@ namespace FMRadio.Core
                     return;
                 }
 
-                AlbumInfoArray x = ObjectSerializer<AlbumInfoArray>.FromXml(result, null);
-                if (x == null)
+                AlbumInfoArray array = ObjectSerializer<AlbumInfoArray>.FromXml(result, null);
+                if (array == null)
                 {
                     return;
                 }
 
-                foreach (AlbumInfo info in x.ArrayOfAlbumInfo)
+                foreach (AlbumInfo info in array.ArrayOfAlbumInfo)
                 {
                     Album album = new Album();
                     album.id = info.ID;
@@ -168,13 +168,13 @@ namespace FMRadio.Core
                 {
                     return;
                 }
-                AlbumItemInfoArray x = ObjectSerializer<AlbumItemInfoArray>.FromXml(result, null);
-                if (x == null)
+                AlbumItemInfoArray array = ObjectSerializer<AlbumItemInfoArray>.FromXml(result, null);
+                if (array == null)
                 {
                     return;
                 }
 
-                foreach (AlbumItemInfo info in x.ArrayOfAlbumItemInfo)
+                foreach (AlbumItemInfo info in array.ArrayOfAlbumItemInfo)
                 {
                     AlbumItem albumItem = new AlbumItem();
                     albumItem.albumId = info.AlbumID;
