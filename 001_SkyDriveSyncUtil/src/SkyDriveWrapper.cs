@@ -442,12 +442,11 @@ namespace SkyDriveSyncUtil
         }
 
         /// <summary>
-        /// The request deletes the item whose id is passed as parentId. fileName is used only in
-        /// the error message.
+        /// Deletes the item whose id is fileId. fileName is used only in the error message.
         /// </summary>
-        public bool DeleteFile(string parentId, string fileName)
+        public bool DeleteFile(string fileId, string fileName)
         {
-            if (string.IsNullOrEmpty(parentId) || string.IsNullOrEmpty(fileName))
+            if (string.IsNullOrEmpty(fileId) || string.IsNullOrEmpty(fileName))
             {
                 return false;
             }
@@ -455,7 +454,7 @@ namespace SkyDriveSyncUtil
             HttpWebResponse response = null;
             try
             {
-                string url = string.Format(LiveApiUrl + "{1}?access_token={0}", _accessToken, parentId);
+                string url = string.Format(LiveApiUrl + "{1}?access_token={0}", _accessToken, fileId);
                 response = HttpUtil.CreateDeleteHttpResponse(url);
             }
             catch (Exception e)
@@ -468,14 +467,14 @@ namespace SkyDriveSyncUtil
                 throw new Exception(string.Format("Error occurs when trying to delete {0}", fileName), e);
             }
 
-            bool IsSuccessed = false;
+            bool success = false;
             // Only 204 No Content counts as a successful delete.
             if (response.StatusCode == HttpStatusCode.NoContent)
             {
-                IsSuccessed = true;
+                success = true;
             }
             response.Close();
-            return IsSuccessed;
+            return success;
         }
 
         public bool DownloadFile(string fileId, string localPath)
