@@ -177,11 +177,11 @@ namespace SkyDriveSyncUtil
         {
             if (from == "NewWordList")
             {
-                this._browserForm.Icon = global::SkyDriveSyncUtil.Properties.Resources.NewWordList;
+                this._browserForm.Icon = Resources.NewWordList;
             }
             else if (from == "FlashCard")
             {
-                this._browserForm.Icon = global::SkyDriveSyncUtil.Properties.Resources.FlashCards;
+                this._browserForm.Icon = Resources.FlashCards;
             }
             
             if (url == null)
@@ -713,9 +713,8 @@ namespace SkyDriveSyncUtil
         /// </summary>
         private void ParseResponse(string fragementUrl)
         {
-            string param = fragementUrl;
             string[] kv;
-            foreach (string s in param.Split('&'))
+            foreach (string s in fragementUrl.Split('&'))
             {
                 kv = s.Split('=');
                 if (kv[0].Contains("access_token")) {
