@@ -324,19 +324,19 @@ namespace SkyDriveSyncUtil
                     if (item.Value.Count > 1)
                     {
                         // Starts below every time, so the newest copy is kept however old it is.
-                        DateTime maxIndex = DateTime.MinValue;
+                        DateTime newestTime = DateTime.MinValue;
                         foreach (string path in item.Value)
                         {
-                            if (fileToTimeDic[path] > maxIndex)
+                            if (fileToTimeDic[path] > newestTime)
                             {
-                                maxIndex = fileToTimeDic[path];
+                                newestTime = fileToTimeDic[path];
                             }
                         }
                         foreach (string path in item.Value)
                         {
                             // Strictly older copies are marked for removal; copies tied at the
                             // newest time all remain.
-                            if (fileToTimeDic[path] < maxIndex)
+                            if (fileToTimeDic[path] < newestTime)
                             {
                                 deletefileList.Add(path);
                             }
