@@ -132,7 +132,6 @@ namespace SkyDriveSyncUtil
                 if (result)
                 {
                     this._syncState = NWLSyncState.SignedinSuccessful;
-                    string expirtime = this._skyDrive.ExpireTime;
                     SkyDriveWrapper.ResultSet rs = this._skyDrive.GetUserInfo();
                     if (rs != null)
                     {
@@ -201,15 +200,13 @@ namespace SkyDriveSyncUtil
                 // Each stage sets the state before it runs, so a poller sees where a run stopped;
                 // on failure the state remains the last one set here.
                 this._syncState = NWLSyncState.DownloadStarted;
-                string topfolderId = string.Empty;
-                topfolderId = this._skyDrive.GetTopFolderId();
+                string topfolderId = this._skyDrive.GetTopFolderId();
                 if (!string.IsNullOrEmpty(topfolderId))
                 {
-                    string documentId = string.Empty;
                     // Folder path Documents/FenmeBexionary is found or created one level at a
                     // time; if a create fails the run stops silently with the state still
                     // DownloadStarted.
-                    documentId = this._skyDrive.GetIdFromParent(topfolderId, "Documents");
+                    string documentId = this._skyDrive.GetIdFromParent(topfolderId, "Documents");
                     if (string.IsNullOrEmpty(documentId))
                     {
                         SkyDriveWrapper.ResultSet dr = this._skyDrive.CreateFolder(topfolderId, "Documents");
@@ -222,8 +219,7 @@ namespace SkyDriveSyncUtil
                             return;
                         }
                     }
-                    string fenmebexFolderId = string.Empty;
-                    fenmebexFolderId = this._skyDrive.GetIdFromParent(documentId, "FenmeBexionary");
+                    string fenmebexFolderId = this._skyDrive.GetIdFromParent(documentId, "FenmeBexionary");
                     if (string.IsNullOrEmpty(fenmebexFolderId))
                     {
                         SkyDriveWrapper.ResultSet dr = this._skyDrive.CreateFolder(documentId, "FenmeBexionary");
