@@ -252,7 +252,7 @@ namespace SkyDriveSyncUtil
                             // Cloud file names come from the server, so the joined path is checked
                             // before writing to keep names like "..\x" from landing outside the
                             // download folder.
-                            string strPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"FenmeBex\SkyDriveSync\NewWordList\Download\" + strFileName);
+                            string strPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), DOWNLOAD_FOLDER_NAME + @"\" + strFileName);
                             if (!IsInsideFolder(dir.FullName, strPath))
                             {
                                 continue;
@@ -409,14 +409,14 @@ namespace SkyDriveSyncUtil
                 {
                     // Local-only notebooks are uploaded as they are and not written back to the
                     // database, since nothing in them changed.
-                    outputPath = System.IO.Path.GetTempPath() + @"FenmeBex\SkyDriveSync\NewWordList\Upload\" + item.Key;
+                    outputPath = System.IO.Path.GetTempPath() + UPLOAD_FOLDER_NAME + @"\" + item.Key;
                     System.IO.File.WriteAllText(outputPath, ObjectSerializer<NotebookData.NotebookUnit>.ToXml(item.Value));
                     this._uploadingFiles.Add(outputPath);
                     continue;
                 }
                 NotebookData.NotebookUnit newNotebook = this.MergeWords(item.Value, this._cloudNotebooks[item.Key]);
                 mergedNotebooks.Add(newNotebook);
-                outputPath = System.IO.Path.GetTempPath() + @"FenmeBex\SkyDriveSync\NewWordList\Upload\" + newNotebook.GUID;
+                outputPath = System.IO.Path.GetTempPath() + UPLOAD_FOLDER_NAME + @"\" + newNotebook.GUID;
                 System.IO.File.WriteAllText(outputPath, ObjectSerializer<NotebookData.NotebookUnit>.ToXml(newNotebook));
                 this._uploadingFiles.Add(outputPath);
             }
